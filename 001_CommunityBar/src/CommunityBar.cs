@@ -10,15 +10,17 @@ namespace CommunityBar
 		private MainModel mainModel;
 		private System.ComponentModel.IContainer components;
 		private PlacesSection places;
+		private ContactsSection contacts;
 		private System.Windows.Forms.Button disconnectedButton;
 
 		public CommunityBar()
 		{
 			InitializeComponent();
 
-			// PlacesSection must be built after InitializeComponent, because mainModel is only
-			// created there and the section subscribes to its Started event.
+			// The sections must be built after InitializeComponent, because mainModel is only
+			// created there and each section subscribes to its Started event.
 			places = new PlacesSection(mainModel);
+			contacts = new ContactsSection(mainModel);
 			
 			disconnectedButton = new System.Windows.Forms.Button();
 			disconnectedButton.Dock = System.Windows.Forms.DockStyle.Bottom;
@@ -80,13 +82,14 @@ namespace CommunityBar
 		}
 
 		/// <summary>
-		/// Started and Stopped come in pairs, so the places section is added again on every
+		/// Started and Stopped come in pairs, so the sections are added again on every
 		/// reconnect and removed on every drop.
 		/// </summary>
 		private void mainModel_Started(object sender, EventArgs e)
 		{
 			disconnectedButton.Visible = false;
 			this.AddSection(places);
+			this.AddSection(contacts);
 		}
 
 		private void CommunityBar_Closing(object sender, System.ComponentModel.CancelEventArgs e)
@@ -111,6 +114,7 @@ namespace CommunityBar
 		private void mainModel_Stopped(object sender, EventArgs e)
 		{
 			RemoveSection(places);
+			RemoveSection(contacts);
 			disconnectedButton.Text = "Disconnected. Connect?";
 			disconnectedButton.Visible = true;
 			disconnectedButton.Enabled = true;

@@ -112,10 +112,10 @@ namespace CbModel {
 		}
 
 		private void contactSub_Notified(object sender, SubscriptionEventArgs e) {
-			// Skips the list key plus one separator character; for a key of length 10, the person
-			// key starts at index 11 of the value.
-			int left = key.Length + 1;
-			string personKey = ((string)(e.Value)).Substring(left);
+			// The entry is at owner key plus person key (AddContact), so the person key is the rest
+			// of the path after the owner's key.
+			int left = owner.Key.Length;
+			string personKey = e.Path.Substring(left);
 			Person person = mainModel.GetPerson(personKey);
 			PersonEventArgs args = new PersonEventArgs(person);
 			if (e.Reason == SubscriptionNotification.PathAdded) {

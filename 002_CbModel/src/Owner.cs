@@ -38,6 +38,11 @@ namespace CbModel
 			// Written on every init so other clients see this owner as online; LogOut writes the
 			// matching offline value.
 			sd[Key + "/status"] = "Online";
+			// The presence shown to those who are on none of this owner's contact lists.
+			Map presence = new Map();
+			presence["owner"] = Key;
+			presence["type"] = "Presence";
+			sd[Key + "/default_presence"] = presence;
 		}
 
 		public override bool Equals(Object obj)
@@ -185,7 +190,7 @@ namespace CbModel
 		{	
 			Map contactList = new Map();
 			contactList["owner"] = Key;
-			contactList["type"] = "presence";
+			contactList["type"] = "Presence";
 			contactList["name"] = name;
 
 			// The Map holds the list's owner, type and name; the GUID keeps lists with the same

@@ -79,6 +79,22 @@ namespace CbModel {
 		}
 		
 		public virtual void Activate() {
+			// Subscribe to changes to the contact list that contains the owner. Started first, as
+			// subscriptions answer in order: its flag is set before the name and status flips run
+			// CheckActive.
+			ownerContact = new Subscription ();
+			ownerContact.BeginInit ();
+			ownerContact.SubscriptionChanged +=
+				new SubscriptionChangedEventHandler (ownerContact_SubscriptionChanged);
+			ownerContact.Notified +=
+				new SubscriptionEventHandler (ownerContact_Notified);
+			// Owner key appended to this person's key names the entry that holds which of this
+			// person's contact lists has the owner.
+			ownerContact.Pattern = key + mainModel.Owner.Key;
+			ownerContact.Enabled = true;
+			ownerContact.Dictionary = sd;
+			ownerContact.EndInit ();
+
 			//Subscribe to name changes.
 			nameChange = new Subscription ();
 			nameChange.BeginInit ();
@@ -100,20 +116,6 @@ namespace CbModel {
 			statusChange.Enabled = true;
 			statusChange.Dictionary = sd;
 			statusChange.EndInit ();
-
-			// Subscribe to changes to the contact list that contains the owner.
-			ownerContact = new Subscription ();
-			ownerContact.BeginInit ();
-			ownerContact.SubscriptionChanged +=
-				new SubscriptionChangedEventHandler (ownerContact_SubscriptionChanged);
-			ownerContact.Notified +=
-				new SubscriptionEventHandler (ownerContact_Notified);
-			// Owner key appended to this person's key names the entry that holds which of this
-			// person's contact lists has the owner.
-			ownerContact.Pattern = key + mainModel.Owner.Key;
-			ownerContact.Enabled = true;
-			ownerContact.Dictionary = sd;
-			ownerContact.EndInit ();
 
 		}
 		public virtual void DeActivate() {
@@ -156,8 +158,8 @@ namespace CbModel {
 		}
 
 		/// <summary>
-		/// Person names each flag only once per flip, but CheckActive runs after each of the name
-		/// and status changes, so Activated can fire twice when ownerContactActive is already set.
+		/// CheckActive runs after each of the name and status flips; ownerContactActive is set
+		/// before both, so Activated is raised once, on the later flip.
 		/// </summary>
 		public event PersonEventHandler Activated; // Should only be called once
 		protected virtual void OnActivated(PersonEventArgs e) {

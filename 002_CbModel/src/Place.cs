@@ -96,13 +96,12 @@ namespace CbModel
 		private void InitPeople()
 		{
 			Person person;
-			// Entries are keyed by member path here, while person_Activated keys by person key, so
-			// the two lookups use different keys.
+			// Keyed by person key, as person_Activated, IsSubscribed and the removal key them.
 			foreach (GroupLab.Networking.Internals.Dictionary.Entry e in sd[Key + "/member/?"] as IEnumerable)
 			{
 				person = mainModel.GetPerson((String)e.Value);
 				if (null != person)
-					people.Add(e.Path, person);
+					people[person.Key] = person;
 			}
 		}
 
