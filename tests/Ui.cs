@@ -1,0 +1,211 @@
+using System;
+using System.Collections;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Runtime.ExceptionServices;
+using System.Threading;
+using System.Windows.Forms;
+using CbModel;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace BarTests
+{
+	/// <summary>
+	/// Every test body runs on one thread with a message loop, whose hidden form synchronizes the
+	/// models, against one server. The first model, the keeper, has no synchronizing object and
+	/// stays signed in: the process-wide ItemFactory keeps its dictionary, which so follows the
+	/// server ahead of the other models.
+	/// </summary>
+	static class Ui
+	{
+		public static SdServer.Server Server;
+		public static int Port;
+		static Form sync;
+		static MainModel keeper;
+		static Queue answers = new Queue();
+
+		static Ui()
+		{
+			Form form = null;
+			ManualResetEvent ready = new ManualResetEvent(false);
+			Thread thread = new Thread(() =>
+			{
+				form = new Form();
+				IntPtr handle = form.Handle;
+				ready.Set();
+				Application.Run();
+			});
+			thread.SetApartmentState(ApartmentState.STA);
+			thread.IsBackground = true;
+			thread.Start();
+			ready.WaitOne();
+			sync = form;
+		}
+
+		/// <summary>
+		/// Runs the body on the thread of the models; fails where a handler of theirs threw.
+		/// </summary>
+		public static void Run(Action body)
+		{
+			StringWriter log = new StringWriter();
+			Console.SetError(TextWriter.Synchronized(log));
+			Exception error = null;
+			sync.Invoke((MethodInvoker)(() => { try { Start(); body(); } catch (Exception e) { error = e; } }));
+			if (error != null)
+				ExceptionDispatchInfo.Capture(error).Throw();
+			Assert.DoesNotContain("threw", log.ToString());
+		}
+
+		static void Start()
+		{
+			if (Server != null)
+				return;
+			Application.Idle += (s, e) => Answer();
+			Port = FreePort();
+			Server = new SdServer.Server(Port);
+			Server.Start();
+			keeper = SignIn(new MainModel(), "keeper", Port);
+			Assert.Contains("Presence", keeper.ItemTypes.Cast<string>());
+		}
+
+		public static int FreePort()
+		{
+			TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+			probe.Start();
+			int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+			probe.Stop();
+			return port;
+		}
+
+		public static void WaitFor(Func<bool> done)
+		{
+			DateTime end = DateTime.Now.AddSeconds(20);
+			while (!done())
+			{
+				Assert.True(DateTime.Now < end, "timed out");
+				Application.DoEvents();
+				Thread.Sleep(5);
+			}
+		}
+
+		public static void Pump(int milliseconds)
+		{
+			DateTime end = DateTime.Now.AddMilliseconds(milliseconds);
+			WaitFor(() => DateTime.Now > end);
+		}
+
+		public static MainModel NewModel()
+		{
+			MainModel model = new MainModel();
+			model.SynchronizingObject = sync;
+			return model;
+		}
+
+		/// <summary>
+		/// Signs in through the dialog as user@test.example, display name user, and waits for Started.
+		/// </summary>
+		public static MainModel SignIn(MainModel model, string user, int port)
+		{
+			bool started = false;
+			model.Started += (s, e) => started = true;
+			Answers("IntroForm", "OK", LoginFields(user, port));
+			Assert.Equal(DialogResult.OK, model.PromptForLogin());
+			model.Start();
+			WaitFor(() => started);
+			return model;
+		}
+
+		public static MainModel SignIn(string user)
+		{
+			return SignIn(NewModel(), user, Port);
+		}
+
+		public static string[] LoginFields(string user, int port)
+		{
+			return new string[] {"emailText", user + "@test.example", "nameText", user, "locationText", "localhost", "serverNameText", port.ToString()};
+		}
+
+		public static string Key(string user)
+		{
+			return "/users/`" + user + "@test.example`";
+		}
+
+		/// <summary>
+		/// The next dialog titled title, once shown, gets the fields filled in, then the button clicked.
+		/// </summary>
+		public static void Answers(string title, string button, params string[] fields)
+		{
+			answers.Enqueue(new object[] {title, button, fields});
+		}
+
+		public static int Unanswered
+		{
+			get { return answers.Count; }
+		}
+
+		public static void ClearAnswers()
+		{
+			answers.Clear();
+		}
+
+		static void Answer()
+		{
+			if (answers.Count == 0)
+				return;
+			object[] answer = (object[])answers.Peek();
+			foreach (Form form in Application.OpenForms)
+				if (form.Text == (string)answer[0] && form.Visible)
+				{
+					answers.Dequeue();
+					string[] fields = (string[])answer[2];
+					for (int i = 0; i < fields.Length; i += 2)
+						form.Controls.Find(fields[i], true)[0].Text = fields[i + 1];
+					Find<Button>(form, b => b.Text.Replace("&", "") == (string)answer[1]).PerformClick();
+					return;
+				}
+		}
+
+		/// <summary>
+		/// The first control of type T under root that fits, or null.
+		/// </summary>
+		public static T Find<T>(Control root, Func<T, bool> fits = null) where T : Control
+		{
+			foreach (Control c in root.Controls)
+			{
+				if (c is T && (fits == null || fits((T)c)))
+					return (T)c;
+				T found = Find(c, fits);
+				if (found != null)
+					return found;
+			}
+			return null;
+		}
+
+		public static int Count<T>(Control root) where T : Control
+		{
+			int n = 0;
+			foreach (Control c in root.Controls)
+				n += (c is T ? 1 : 0) + Count<T>(c);
+			return n;
+		}
+
+		/// <summary>
+		/// Raises an event of a control as the user's action would, e.g. "OnClick".
+		/// </summary>
+		public static void Raise(Control control, string on, EventArgs e)
+		{
+			control.GetType().GetMethod(on, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).Invoke(control, new object[] {e});
+		}
+
+		public static void Enter(TextBox box, string text)
+		{
+			box.Text = text;
+			Raise(box, "OnKeyUp", new KeyEventArgs(Keys.Enter));
+		}
+	}
+}
