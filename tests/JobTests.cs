@@ -49,5 +49,235 @@ namespace BarTests
 				Assert.Equal("tcp://localhost:" + Ui.Port, new PromptForLoginForm().ServerName);
 			});
 		}
+
+		[Fact]
+		public void Job2_ConnectDropReconnectSignOut()
+		{
+			Ui.Run(() =>
+			{
+				int port = Ui.FreePort();
+				SdServer.Server server = new SdServer.Server(port);
+				server.Start();
+				Ui.Answers("IntroForm", "OK", Ui.LoginFields("una", port));
+				CommunityBar.CommunityBar bar = new CommunityBar.CommunityBar();
+				bar.Show();
+				Ui.WaitFor(() => Ui.Find<PlacesSection>(bar) != null && Ui.Find<ContactsSection>(bar) != null);
+				Control places = Ui.Find<PlacesSection>(bar).GetTooltipView();
+				Ui.Enter(Ui.Find<TextBox>(places), "Hall");
+				Ui.WaitFor(() => Ui.Find<CheckedListBox>(places).Items.Count == 1);
+
+				Ui.Answers("Connection Query", "Yes");
+				Ui.Answers("Connection Query", "No");
+				server.Stop();
+				Button connect = null;
+				Ui.WaitFor(() => Ui.Unanswered == 0 && (connect = Ui.Find<Button>(bar, b => b.Text == "Disconnected. Connect?" && b.Visible && b.Enabled)) != null);
+				Assert.Null(Ui.Find<PlacesSection>(bar));
+				Assert.Empty(Ui.Find<CheckedListBox>(places).Items);
+
+				server.Start();
+				connect.PerformClick();
+				Ui.WaitFor(() => Ui.Find<PlacesSection>(bar) != null && Ui.Find<CheckedListBox>(places).Items.Count == 1);
+				Assert.Equal("Hall", Ui.Find<CheckedListBox>(places).Items[0].ToString());
+				Assert.False(connect.Visible);
+
+				MainModel watcher = Ui.SignIn(Ui.NewModel(), "watcher", port);
+				Person una = null;
+				Ui.WaitFor(() => (una = watcher.GetPerson(Ui.Key("una"))) != null);
+				bool changed = false;
+				una.StatusChanged += (s, e) => changed = true;
+				bar.Close();
+				Ui.WaitFor(() => changed);
+				watcher.Stop();
+				Ui.Pump(100);
+				server.Stop();
+			});
+		}
+
+		[Fact]
+		public void Job3_PlacesList()
+		{
+			Ui.Run(() =>
+			{
+				MainModel model = Ui.NewModel();
+				PlacesSection section = new PlacesSection(model);
+				Ui.SignIn(model, "eve", Ui.Port);
+				Control view = section.GetTooltipView();
+				Ui.Enter(Ui.Find<TextBox>(view), "Attic");
+				CheckedListBox list = Ui.Find<CheckedListBox>(view);
+				Place place = null;
+				Ui.WaitFor(() => (place = list.Items.Cast<Place>().FirstOrDefault(p => p.Name == "Attic")) != null);
+				Assert.False(list.GetItemChecked(list.Items.IndexOf(place)));
+
+				list.SetItemChecked(list.Items.IndexOf(place), true);
+				Ui.WaitFor(() => model.Owner.IsSubscribed(place) && GroupOf(section, "Attic") != null);
+				list.SetItemChecked(list.Items.IndexOf(place), false);
+				Ui.WaitFor(() => !model.Owner.IsSubscribed(place) && GroupOf(section, "Attic") == null);
+			});
+		}
+
+		[Fact]
+		public void Job4_JoinedPlaceShowsItsItemsAndMembers()
+		{
+			Ui.Run(() =>
+			{
+				MainModel gus = Ui.SignIn("gus");
+				gus.CreatePlace("Den");
+				Place gusDen = Join(gus, "Den");
+				MainModel fay = Ui.NewModel();
+				PlacesSection section = new PlacesSection(fay);
+				Ui.SignIn(fay, "fay", Ui.Port);
+				Join(fay, "Den");
+				gusDen.CreateItem("Presence");
+				PlaceGroup group = null;
+				Ui.WaitFor(() => (group = GroupOf(section, "Den")) != null && Ui.Count<ItemItem>(group) == 1);
+
+				ListBox members = Ui.Find<ListBox>(group.GetTooltipView());
+				Func<string> names = () => string.Join(",", members.Items.Cast<Person>().Select(p => p.DisplayName).OrderBy(n => n));
+				Assert.Equal("fay,gus", names());
+				gus.Owner.UnsubscribePlace(gusDen);
+				Ui.WaitFor(() => names() == "fay");
+				Join(gus, "Den");
+				Ui.WaitFor(() => names() == "fay,gus");
+			});
+		}
+
+		[Fact]
+		public void Job5_PostAnItem()
+		{
+			Ui.Run(() =>
+			{
+				MainModel hal = Ui.NewModel();
+				PlacesSection halSection = new PlacesSection(hal);
+				Ui.SignIn(hal, "hal", Ui.Port);
+				MainModel ivy = Ui.NewModel();
+				PlacesSection ivySection = new PlacesSection(ivy);
+				Ui.SignIn(ivy, "ivy", Ui.Port);
+				hal.CreatePlace("Yard");
+				Place halYard = Join(hal, "Yard");
+				Place ivyYard = Join(ivy, "Yard");
+				Ui.WaitFor(() => ivy.GetPerson(Ui.Key("hal")) != null);
+
+				Assert.Contains("Presence", ivy.ItemTypes.Cast<string>());
+				Control menu = GroupOf(ivySection, "Yard").GetTooltipView();
+				Ui.Raise(Ui.Find<Button>(menu, b => b.Text == "Presence"), "OnClick", EventArgs.Empty);
+				Ui.WaitFor(() => Ui.Count<ItemItem>(GroupOf(halSection, "Yard")) == 1);
+				Assert.Contains("ivy", Ui.Find<Label>(Ui.Find<ItemItem>(GroupOf(halSection, "Yard"))).Text);
+
+				halYard.CreateItem("Sketch");
+				Ui.WaitFor(() => ivyYard.Items.Count == 2);
+				string sketch = ivyYard.Items.Cast<CbModel.Item>().Select(i => i.GetTransientFocus(new Size(150, 150)).Text).Single(t => !t.StartsWith("ivy"));
+				Assert.Contains("Item type not installed", sketch);
+				Assert.Contains("Posted by: hal", sketch);
+
+				hal.Stop();
+				Ui.WaitFor(() => ivyYard.Items.Count == 1 && Ui.Count<ItemItem>(GroupOf(ivySection, "Yard")) == 1);
+			});
+		}
+
+		[Fact]
+		public void Job6_ItemCloseButtonDeletesItForAll()
+		{
+			Ui.Run(() =>
+			{
+				MainModel jay = Ui.SignIn("jay");
+				MainModel kim = Ui.NewModel();
+				PlacesSection section = new PlacesSection(kim);
+				Ui.SignIn(kim, "kim", Ui.Port);
+				jay.CreatePlace("Deck");
+				Place jayDeck = Join(jay, "Deck");
+				Join(kim, "Deck");
+				jayDeck.CreateItem("Presence");
+				ItemItem tile = null;
+				Ui.WaitFor(() => (tile = Ui.Find<ItemItem>(GroupOf(section, "Deck"))) != null && jayDeck.Items.Count == 1);
+
+				Ui.Raise(Ui.Find<Button>(tile, b => b.Text == "x"), "OnClick", EventArgs.Empty);
+				Ui.WaitFor(() => jayDeck.Items.Count == 0 && Ui.Count<ItemItem>(GroupOf(section, "Deck")) == 0);
+			});
+		}
+
+		[Fact]
+		public void Job7_LeavingDeletesTheItemsPostedThere()
+		{
+			Ui.Run(() =>
+			{
+				MainModel lea = Ui.SignIn("lea");
+				MainModel max = Ui.SignIn("max");
+				lea.CreatePlace("Loft");
+				Place leaLoft = Join(lea, "Loft");
+				Place maxLoft = Join(max, "Loft");
+				Ui.WaitFor(() => lea.GetPerson(Ui.Key("max")) != null && leaLoft.People.Count == 2);
+				leaLoft.CreateItem("Presence");
+				maxLoft.CreateItem("Presence");
+				Ui.WaitFor(() => leaLoft.Items.Count == 2 && maxLoft.Items.Count == 2);
+
+				max.Owner.UnsubscribePlace(maxLoft);
+				Ui.WaitFor(() => leaLoft.Items.Count == 1 && leaLoft.People.Count == 1);
+				Assert.Equal(Ui.Key("lea"), leaLoft.Items.Cast<CbModel.Item>().Single().Owner.Key);
+			});
+		}
+
+		[Fact]
+		public void Job8_ContactListFromTheTooltip()
+		{
+			Ui.Run(() =>
+			{
+				MainModel ned = Ui.NewModel();
+				ContactsSection section = new ContactsSection(ned);
+				Ui.SignIn(ned, "ned", Ui.Port);
+				Ui.Enter(Ui.Find<TextBox>(section.GetTooltipView()), "Friends");
+				Ui.WaitFor(() => Ui.Find<ContactListGroup>(section, g => g.Title == "Friends") != null);
+			});
+		}
+
+		[Fact]
+		public void Job9_ContactsInAList()
+		{
+			Ui.Run(() =>
+			{
+				MainModel oli = Ui.NewModel();
+				ContactsSection section = new ContactsSection(oli);
+				Ui.SignIn(oli, "oli", Ui.Port);
+				MainModel pam = Ui.SignIn("pam");
+				ContactList mates = null;
+				oli.Owner.ContactListAdded += (s, e) => mates = e.ContactList;
+				oli.Owner.CreateContactList("Mates");
+				Person contact = null;
+				Ui.WaitFor(() => mates != null && (contact = oli.GetPerson(Ui.Key("pam"))) != null);
+				ContactListGroup group = Ui.Find<ContactListGroup>(section, g => g.Title == "Mates");
+
+				mates.AddContact(contact);
+				Ui.WaitFor(() => Ui.Find<ContactItem>(group) != null);
+				Assert.Equal("pam\nOnline", Ui.Find<Label>(Ui.Find<ContactItem>(group)).Text);
+				Assert.Equal(Ui.Key("pam") + "/default_presence", contact.GetPresenceForOwner().Key);
+
+				ContactList work = null;
+				pam.Owner.ContactListAdded += (s, e) => work = e.ContactList;
+				pam.Owner.CreateContactList("Work");
+				Ui.WaitFor(() => work != null && pam.GetPerson(Ui.Key("oli")) != null);
+				work.AddContact(pam.GetPerson(Ui.Key("oli")));
+				Ui.WaitFor(() => contact.GetPresenceForOwner().Key == work.Key);
+
+				mates.RemoveContact(contact);
+				Ui.WaitFor(() => Ui.Find<ContactItem>(group) == null);
+				mates.Delete();
+				Ui.WaitFor(() => Ui.Find<ContactListGroup>(section) == null);
+			});
+		}
+
+		[Fact]
+		public void Job10_PresenceFollowsStatus()
+		{
+			Ui.Run(() =>
+			{
+				MainModel quin = Ui.SignIn("quin");
+				MainModel rex = Ui.SignIn("rex");
+				Person seen = null;
+				Ui.WaitFor(() => (seen = quin.GetPerson(Ui.Key("rex"))) != null);
+				Control tile = seen.GetPresenceForOwner().GetTile(new Size(150, 40));
+				Assert.Equal("rex\nOnline", tile.Text);
+				rex.Stop();
+				Ui.WaitFor(() => tile.Text == "rex\nOffLine");
+			});
+		}
 	}
 }

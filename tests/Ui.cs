@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.ComponentModel;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -9,6 +10,7 @@ using System.Runtime.ExceptionServices;
 using System.Threading;
 using System.Windows.Forms;
 using CbModel;
+using GroupLab.Networking;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -17,17 +19,20 @@ namespace BarTests
 {
 	/// <summary>
 	/// Every test body runs on one thread with a message loop, whose hidden form synchronizes the
-	/// models, against one server. The first model, the keeper, has no synchronizing object and
-	/// stays signed in: the process-wide ItemFactory keeps its dictionary, which so follows the
-	/// server ahead of the other models.
+	/// models, against one server. The process-wide ItemFactory keeps the first dictionary that
+	/// asks for it, and every model's items read that one: here one that stays open, with no
+	/// synchronizing object and no subscriptions of its own, and the models hear of each change
+	/// a little later, so that it already holds what they hear of.
 	/// </summary>
 	static class Ui
 	{
 		public static SdServer.Server Server;
 		public static int Port;
 		static Form sync;
-		static MainModel keeper;
+		static SharedDictionary factorySd;
 		static Queue answers = new Queue();
+		static ArrayList running = new ArrayList(); // The models a test signed in
+		static ArrayList stopped = new ArrayList();
 
 		static Ui()
 		{
@@ -48,29 +53,56 @@ namespace BarTests
 		}
 
 		/// <summary>
-		/// Runs the body on the thread of the models; fails where a handler of theirs threw.
+		/// Runs the body on the thread of the models, then signs out the models it signed in; fails
+		/// where a handler of theirs threw.
 		/// </summary>
 		public static void Run(Action body)
 		{
 			StringWriter log = new StringWriter();
 			Console.SetError(TextWriter.Synchronized(log));
 			Exception error = null;
-			sync.Invoke((MethodInvoker)(() => { try { Start(); body(); } catch (Exception e) { error = e; } }));
+			sync.Invoke((MethodInvoker)(() =>
+			{
+				try
+				{
+					Start();
+					body();
+				}
+				catch (Exception e)
+				{
+					error = e;
+				}
+				foreach (MainModel model in running)
+					model.Stop();
+				WaitFor(() => running.Cast<MainModel>().All(m => m.Owner == null || stopped.Contains(m)));
+				running.Clear();
+			}));
 			if (error != null)
+			{
+				Console.WriteLine(log);
 				ExceptionDispatchInfo.Capture(error).Throw();
-			Assert.DoesNotContain("threw", log.ToString());
+			}
+			Assert.False(log.ToString().Contains("threw"), log.ToString());
 		}
 
 		static void Start()
 		{
 			if (Server != null)
 				return;
-			Application.Idle += (s, e) => Answer();
+			System.Windows.Forms.Timer answering = new System.Windows.Forms.Timer();
+			answering.Interval = 50;
+			answering.Tick += (s, e) => Answer();
+			answering.Start();
 			Port = FreePort();
 			Server = new SdServer.Server(Port);
 			Server.Start();
-			keeper = SignIn(new MainModel(), "keeper", Port);
-			Assert.Contains("Presence", keeper.ItemTypes.Cast<string>());
+			factorySd = new SharedDictionary();
+			factorySd.Url = "tcp://localhost:" + Port;
+			bool opened = false;
+			factorySd.Opened += (s, e) => opened = true;
+			factorySd.Open();
+			WaitFor(() => opened);
+			ItemFactory.GetItemFactory(factorySd, null);
 		}
 
 		public static int FreePort()
@@ -102,8 +134,32 @@ namespace BarTests
 		public static MainModel NewModel()
 		{
 			MainModel model = new MainModel();
-			model.SynchronizingObject = sync;
+			model.SynchronizingObject = new Later();
 			return model;
+		}
+
+		class Later : ISynchronizeInvoke
+		{
+			public bool InvokeRequired
+			{
+				get { return sync.InvokeRequired; }
+			}
+
+			public object Invoke(Delegate method, object[] args)
+			{
+				Thread.Sleep(5);
+				return sync.Invoke(method, args);
+			}
+
+			public IAsyncResult BeginInvoke(Delegate method, object[] args)
+			{
+				return sync.BeginInvoke(method, args);
+			}
+
+			public object EndInvoke(IAsyncResult result)
+			{
+				return sync.EndInvoke(result);
+			}
 		}
 
 		/// <summary>
@@ -113,6 +169,8 @@ namespace BarTests
 		{
 			bool started = false;
 			model.Started += (s, e) => started = true;
+			model.Stopped += (s, e) => stopped.Add(model);
+			running.Add(model);
 			Answers("IntroForm", "OK", LoginFields(user, port));
 			Assert.Equal(DialogResult.OK, model.PromptForLogin());
 			model.Start();

@@ -18,6 +18,7 @@ namespace GroupLab.Networking.Internals
 	{
 		private const string ValueIs = "|value is ";
 		private Hashtable entries = new Hashtable();
+		private static Hashtable regexes = new Hashtable(); // Pattern to the Regex it stands for
 
 		[Serializable]
 		public class Entry
@@ -94,28 +95,36 @@ namespace GroupLab.Networking.Internals
 					return false;
 				pattern = pattern.Substring(0, valueIs);
 			}
-			StringBuilder regex = new StringBuilder("^");
-			foreach (char c in pattern)
-				if (c == '?')
-					regex.Append("[^/]+");
-				else if (c == '*')
-					regex.Append(".*");
-				else
-					regex.Append(Regex.Escape(c.ToString()));
-			return Regex.IsMatch(path, regex.Append("$").ToString(), RegexOptions.Singleline);
+			lock (regexes)
+			{
+				if (!regexes.Contains(pattern))
+				{
+					StringBuilder regex = new StringBuilder("^");
+					foreach (char c in pattern)
+						if (c == '?')
+							regex.Append("[^/]+");
+						else if (c == '*')
+							regex.Append(".*");
+						else
+							regex.Append(Regex.Escape(c.ToString()));
+					regexes[pattern] = new Regex(regex.Append("$").ToString(), RegexOptions.Singleline);
+				}
+				return ((Regex)regexes[pattern]).IsMatch(path);
+			}
 		}
 
 		/// <summary>
-		/// One message on the wire: its length, then the array of its parts, serialized.
+		/// One message on the wire, in one write: its length, then the array of its parts,
+		/// serialized.
 		/// </summary>
 		public static void Write(Stream stream, params object[] message)
 		{
 			MemoryStream buffer = new MemoryStream();
+			buffer.Write(new byte[4], 0, 4);
 			new BinaryFormatter().Serialize(buffer, message);
 			byte[] bytes = buffer.ToArray();
-			stream.Write(BitConverter.GetBytes(bytes.Length), 0, 4);
+			BitConverter.GetBytes(bytes.Length - 4).CopyTo(bytes, 0);
 			stream.Write(bytes, 0, bytes.Length);
-			stream.Flush();
 		}
 
 		/// <summary>

@@ -106,6 +106,7 @@ namespace GroupLab.Networking
 				if (connection != null)
 					return;
 				connection = new TcpClient();
+				connection.NoDelay = true;
 			}
 			Thread thread = new Thread(new ParameterizedThreadStart(Run));
 			thread.IsBackground = true;

@@ -19,7 +19,7 @@ namespace SdServer
 		private TcpListener listener;
 		private Dictionary entries = new Dictionary();
 		private Hashtable transients = new Hashtable(); // Path to the id of the connection it dies with
-		private Hashtable clients = new Hashtable(); // Connection id to its stream
+		private SortedList clients = new SortedList(); // Connection id to its stream, in the order they came
 		private int lastId;
 
 		public Server(int port)
@@ -85,6 +85,7 @@ namespace SdServer
 		private void Serve(object o)
 		{
 			TcpClient client = (TcpClient)o;
+			client.NoDelay = true;
 			Stream stream = client.GetStream();
 			int id;
 			lock (this)
