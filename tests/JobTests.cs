@@ -126,6 +126,7 @@ namespace BarTests
 				MainModel fay = Ui.NewModel();
 				PlacesSection section = new PlacesSection(fay);
 				Ui.SignIn(fay, "fay", Ui.Port);
+				Ui.WaitFor(() => fay.GetPerson(Ui.Key("gus")) != null);
 				Join(fay, "Den");
 				gusDen.CreateItem("Presence");
 				PlaceGroup group = null;
@@ -256,6 +257,7 @@ namespace BarTests
 				Ui.WaitFor(() => work != null && pam.GetPerson(Ui.Key("oli")) != null);
 				work.AddContact(pam.GetPerson(Ui.Key("oli")));
 				Ui.WaitFor(() => contact.GetPresenceForOwner().Key == work.Key);
+				Assert.Equal("pam\nOnline", contact.GetPresenceForOwner().GetTile(new Size(150, 40)).Text);
 
 				mates.RemoveContact(contact);
 				Ui.WaitFor(() => Ui.Find<ContactItem>(group) == null);
