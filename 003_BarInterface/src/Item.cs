@@ -41,9 +41,9 @@ namespace BarInterface
 			this.closeButton.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Right)));
 			this.closeButton.FlatStyle = System.Windows.Forms.FlatStyle.Flat;
 			this.closeButton.Font = new System.Drawing.Font("Microsoft Sans Serif", 6.75F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((System.Byte)(0)));
-			this.closeButton.Location = new System.Drawing.Point(136, 0);
+			this.closeButton.Location = new System.Drawing.Point(130, 0);
 			this.closeButton.Name = "closeButton";
-			this.closeButton.Size = new System.Drawing.Size(14, 14);
+			this.closeButton.Size = new System.Drawing.Size(20, 20);
 			this.closeButton.TabIndex = 0;
 			this.closeButton.Text = "x";
 			this.closeButton.Click += new System.EventHandler(this.closeButton_Click);
