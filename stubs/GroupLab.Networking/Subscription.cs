@@ -129,8 +129,11 @@ namespace GroupLab.Networking
 		/// </summary>
 		internal void Changed(string path, object previousValue, object value)
 		{
-			bool was = Internals.Dictionary.Matches(asked, path, previousValue);
-			bool now = Internals.Dictionary.Matches(asked, path, value);
+			string pattern = asked; // Null once another thread has stopped this subscription
+			if (pattern == null)
+				return;
+			bool was = Internals.Dictionary.Matches(pattern, path, previousValue);
+			bool now = Internals.Dictionary.Matches(pattern, path, value);
 			if (now)
 				OnNotified(new SubscriptionEventArgs(path, value, was ? previousValue : null,
 					was ? SubscriptionNotification.Modified : SubscriptionNotification.Added));
