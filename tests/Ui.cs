@@ -26,7 +26,7 @@ namespace BarTests
 	/// </summary>
 	static class Ui
 	{
-		public static SdServer.Server Server;
+		static SdServer.Server server;
 		public static int Port;
 		static Form sync;
 		static SharedDictionary factorySd;
@@ -87,15 +87,15 @@ namespace BarTests
 
 		static void Start()
 		{
-			if (Server != null)
+			if (server != null)
 				return;
 			System.Windows.Forms.Timer answering = new System.Windows.Forms.Timer();
 			answering.Interval = 50;
 			answering.Tick += (s, e) => Answer();
 			answering.Start();
 			Port = FreePort();
-			Server = new SdServer.Server(Port);
-			Server.Start();
+			server = new SdServer.Server(Port);
+			server.Start();
 			factorySd = new SharedDictionary();
 			factorySd.Url = "tcp://localhost:" + Port;
 			bool opened = false;
