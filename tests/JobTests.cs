@@ -100,7 +100,7 @@ namespace BarTests
 			{
 				MainModel model = Ui.NewModel();
 				PlacesSection section = new PlacesSection(model);
-				Ui.SignIn(model, "eve", Ui.Port);
+				Ui.SignIn(model, "eve");
 				Control view = section.GetTooltipView();
 				Ui.Enter(Ui.Find<TextBox>(view), "Attic");
 				CheckedListBox list = Ui.Find<CheckedListBox>(view);
@@ -125,7 +125,7 @@ namespace BarTests
 				Place gusDen = Join(gus, "Den");
 				MainModel fay = Ui.NewModel();
 				PlacesSection section = new PlacesSection(fay);
-				Ui.SignIn(fay, "fay", Ui.Port);
+				Ui.SignIn(fay, "fay");
 				Ui.WaitFor(() => fay.GetPerson(Ui.Key("gus")) != null);
 				Join(fay, "Den");
 				gusDen.CreateItem("Presence");
@@ -149,10 +149,10 @@ namespace BarTests
 			{
 				MainModel hal = Ui.NewModel();
 				PlacesSection halSection = new PlacesSection(hal);
-				Ui.SignIn(hal, "hal", Ui.Port);
+				Ui.SignIn(hal, "hal");
 				MainModel ivy = Ui.NewModel();
 				PlacesSection ivySection = new PlacesSection(ivy);
-				Ui.SignIn(ivy, "ivy", Ui.Port);
+				Ui.SignIn(ivy, "ivy");
 				hal.CreatePlace("Yard");
 				Place halYard = Join(hal, "Yard");
 				Place ivyYard = Join(ivy, "Yard");
@@ -183,7 +183,7 @@ namespace BarTests
 				MainModel jay = Ui.SignIn("jay");
 				MainModel kim = Ui.NewModel();
 				PlacesSection section = new PlacesSection(kim);
-				Ui.SignIn(kim, "kim", Ui.Port);
+				Ui.SignIn(kim, "kim");
 				jay.CreatePlace("Deck");
 				Place jayDeck = Join(jay, "Deck");
 				Join(kim, "Deck");
@@ -224,7 +224,7 @@ namespace BarTests
 			{
 				MainModel ned = Ui.NewModel();
 				ContactsSection section = new ContactsSection(ned);
-				Ui.SignIn(ned, "ned", Ui.Port);
+				Ui.SignIn(ned, "ned");
 				Ui.Enter(Ui.Find<TextBox>(section.GetTooltipView()), "Friends");
 				Ui.WaitFor(() => Ui.Find<ContactListGroup>(section, g => g.Title == "Friends") != null);
 			});
@@ -237,7 +237,7 @@ namespace BarTests
 			{
 				MainModel oli = Ui.NewModel();
 				ContactsSection section = new ContactsSection(oli);
-				Ui.SignIn(oli, "oli", Ui.Port);
+				Ui.SignIn(oli, "oli");
 				MainModel pam = Ui.SignIn("pam");
 				ContactList mates = null;
 				oli.Owner.ContactListAdded += (s, e) => mates = e.ContactList;

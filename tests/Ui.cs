@@ -180,7 +180,12 @@ namespace BarTests
 
 		public static MainModel SignIn(string user)
 		{
-			return SignIn(NewModel(), user, Port);
+			return SignIn(NewModel(), user);
+		}
+
+		public static MainModel SignIn(MainModel model, string user)
+		{
+			return SignIn(model, user, Port);
 		}
 
 		public static string[] LoginFields(string user, int port)

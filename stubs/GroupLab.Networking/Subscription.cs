@@ -82,14 +82,7 @@ namespace GroupLab.Networking
 		public SharedDictionary Dictionary
 		{
 			get { return dictionary; }
-			set
-			{
-				if (dictionary != null && asked != null)
-					dictionary.Drop(this);
-				asked = null;
-				dictionary = value;
-				Update();
-			}
+			set { dictionary = value; Update(); }
 		}
 
 		public void BeginInit()

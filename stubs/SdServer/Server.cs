@@ -136,11 +136,8 @@ namespace SdServer
 
 		private void Remove(string pattern)
 		{
-			if (!Dictionary.IsPattern(pattern))
-				Set(pattern, null);
-			else
-				foreach (Dictionary.Entry e in entries.Match(pattern))
-					Set(e.Path, null);
+			foreach (Dictionary.Entry e in entries.Match(pattern))
+				Set(e.Path, null);
 		}
 
 		private void Set(string path, object value)
