@@ -132,9 +132,16 @@ namespace BarTests
 				PlaceGroup group = null;
 				Ui.WaitFor(() => (group = GroupOf(section, "Den")) != null && Ui.Count<ItemItem>(group) == 1);
 
-				ListBox members = Ui.Find<ListBox>(group.GetTooltipView());
+				Control view = group.GetTooltipView();
+				ListBox members = Ui.Find<ListBox>(view);
+				Control itemPanel = members.Parent;
+				Assert.True(Ui.Find<Label>(itemPanel).Left >= Ui.Find<Button>(view).Parent.Right);
 				Func<string> names = () => string.Join(",", members.Items.Cast<Person>().Select(p => p.DisplayName).OrderBy(n => n));
 				Assert.Equal("fay,gus", names());
+				gusDen.Items.Cast<CbModel.Item>().Single().Delete();
+				Ui.WaitFor(() => Ui.Find<Label>(itemPanel) == null);
+				Assert.Same(members, Ui.Find<ListBox>(view));
+				Assert.NotNull(Ui.Find<Button>(view, b => b.Text == "Presence"));
 				gus.Owner.UnsubscribePlace(gusDen);
 				Ui.WaitFor(() => names() == "fay");
 				Join(gus, "Den");

@@ -154,12 +154,15 @@ namespace CommunityBar
 		}
 
 		/// <summary>
-		/// Removal rebuilds the grid from place.Items rather than finding the removed control.
+		/// Removal rebuilds the grid from place.Items rather than finding the removed control;
+		/// the member list and the menu share itemPanel, so they go back in first.
 		/// </summary>
 		private void place_ItemRemoved(object sender, ItemEventArgs e)
 		{
 			items.Clear();
 			itemPanel.Controls.Clear();
+			itemPanel.Controls.Add(memberListBox);
+			itemPanel.Controls.Add(menuPanel);
 			InitialiseItems();
 		}
 
@@ -172,7 +175,7 @@ namespace CommunityBar
 			// (0,300).
 			int xIndex = (items.Count + 1) / GRID_WIDTH;
 			int yIndex = items.Count + 1 - (xIndex * GRID_WIDTH);
-			int x = 0;
+			int x = yIndex * 150;
 
 			// Each of the first three items widens the view by 150.
 			if (items.Count + 1 < GRID_WIDTH)
@@ -184,7 +187,6 @@ namespace CommunityBar
 			{
 				if (yIndex == 0)
 					this.Height += 150;
-				x = yIndex * 150;
 			}
 
 			int y = xIndex * 150;
