@@ -1,6 +1,7 @@
 using System;
 using System.Drawing;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using CbModel;
 using CommunityBar;
@@ -55,41 +56,44 @@ namespace BarTests
 		{
 			Ui.Run(() =>
 			{
-				int port = Ui.FreePort();
-				SdServer.Server server = new SdServer.Server(port);
-				server.Start();
-				Ui.Answers("IntroForm", "OK", Ui.LoginFields("una", port));
+				Ui.Answers("IntroForm", "OK", Ui.LoginFields("una", Ui.Port));
 				CommunityBar.CommunityBar bar = new CommunityBar.CommunityBar();
 				bar.Show();
 				Ui.WaitFor(() => Ui.Find<PlacesSection>(bar) != null && Ui.Find<ContactsSection>(bar) != null);
 				Control places = Ui.Find<PlacesSection>(bar).GetTooltipView();
 				Ui.Enter(Ui.Find<TextBox>(places), "Hall");
-				Ui.WaitFor(() => Ui.Find<CheckedListBox>(places).Items.Count == 1);
+				Func<bool> hall = () => Ui.Find<CheckedListBox>(places).Items.Cast<Place>().Any(p => p.Name == "Hall");
+				Ui.WaitFor(hall);
+				MainModel model = (MainModel)typeof(CommunityBar.CommunityBar).GetField("mainModel", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(bar);
+				Ui.SignIn("watcher").Stop();
+				ContactList friends = null;
+				model.Owner.ContactListAdded += (s, e) => friends = e.ContactList;
+				model.Owner.CreateContactList("Friends");
+				Person contact = null;
+				Ui.WaitFor(() => friends != null && (contact = model.GetPerson(Ui.Key("watcher"))) != null);
+				friends.AddContact(contact);
+				Ui.WaitFor(() => Ui.Find<ContactItem>(bar) != null);
 
 				Ui.Answers("Connection Query", "Yes");
 				Ui.Answers("Connection Query", "No");
-				server.Stop();
+				Ui.StopServer();
 				Button connect = null;
 				Ui.WaitFor(() => Ui.Unanswered == 0 && (connect = Ui.Find<Button>(bar, b => b.Text == "Disconnected. Connect?" && b.Visible && b.Enabled)) != null);
 				Assert.Null(Ui.Find<PlacesSection>(bar));
 				Assert.Empty(Ui.Find<CheckedListBox>(places).Items);
 
-				server.Start();
+				Ui.RestartServer();
 				connect.PerformClick();
-				Ui.WaitFor(() => Ui.Find<PlacesSection>(bar) != null && Ui.Find<CheckedListBox>(places).Items.Count == 1);
-				Assert.Equal("Hall", Ui.Find<CheckedListBox>(places).Items[0].ToString());
+				Ui.WaitFor(() => Ui.Find<PlacesSection>(bar) != null && hall());
 				Assert.False(connect.Visible);
 
-				MainModel watcher = Ui.SignIn(Ui.NewModel(), "watcher", port);
+				MainModel watcher = Ui.SignIn("watcher");
 				Person una = null;
 				Ui.WaitFor(() => (una = watcher.GetPerson(Ui.Key("una"))) != null);
 				bool changed = false;
 				una.StatusChanged += (s, e) => changed = true;
 				bar.Close();
 				Ui.WaitFor(() => changed);
-				watcher.Stop();
-				Ui.Pump(100);
-				server.Stop();
 			});
 		}
 

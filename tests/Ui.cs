@@ -27,6 +27,7 @@ namespace BarTests
 	static class Ui
 	{
 		static SdServer.Server server;
+		static bool serverStopped;
 		public static int Port;
 		static Form sync;
 		static SharedDictionary factorySd;
@@ -53,8 +54,9 @@ namespace BarTests
 		}
 
 		/// <summary>
-		/// Runs the body on the thread of the models, then signs out the models it signed in; fails
-		/// where a handler of theirs threw.
+		/// Runs the body on the thread of the models, then brings back a server it stopped, drops
+		/// the answers it left and signs out the models it signed in; fails where a handler of
+		/// theirs threw.
 		/// </summary>
 		public static void Run(Action body)
 		{
@@ -72,6 +74,8 @@ namespace BarTests
 				{
 					error = e;
 				}
+				RestartServer();
+				ClearAnswers();
 				foreach (MainModel model in running)
 					model.Stop();
 				WaitFor(() => running.Cast<MainModel>().All(m => m.Owner == null || stopped.Contains(m)));
@@ -105,7 +109,27 @@ namespace BarTests
 			ItemFactory.GetItemFactory(factorySd, null);
 		}
 
-		public static int FreePort()
+		/// <summary>
+		/// Ends every connection; RestartServer brings a stopped server back with what it held, and
+		/// the factory's dictionary with it.
+		/// </summary>
+		public static void StopServer()
+		{
+			serverStopped = true;
+			server.Stop();
+		}
+
+		public static void RestartServer()
+		{
+			if (!serverStopped)
+				return;
+			serverStopped = false;
+			server.Start();
+			int id = factorySd.Id;
+			WaitFor(() => { factorySd.Open(); return factorySd.Id != id; });
+		}
+
+		static int FreePort()
 		{
 			TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
 			probe.Start();

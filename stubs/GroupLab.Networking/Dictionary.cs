@@ -4,6 +4,7 @@ namespace GroupLab.Networking.Internals
 {
 	using System;
 	using System.Collections;
+	using System.Collections.Specialized;
 	using System.IO;
 	using System.Runtime.Serialization.Formatters.Binary;
 	using System.Text;
@@ -12,12 +13,12 @@ namespace GroupLab.Networking.Internals
 	/// <summary>
 	/// Paths and values, each value a string or a Map. A pattern is a path where "?" stands for
 	/// one segment and "*" for any run of characters; "PATTERN|value is X" also asks the value
-	/// to be the string X.
+	/// to be the string X. Entries keep the order their paths were first set in.
 	/// </summary>
 	public class Dictionary
 	{
 		private const string ValueIs = "|value is ";
-		private Hashtable entries = new Hashtable();
+		private OrderedDictionary entries = new OrderedDictionary();
 		private static Hashtable regexes = new Hashtable(); // Pattern to the Regex it stands for
 
 		[Serializable]
@@ -67,7 +68,7 @@ namespace GroupLab.Networking.Internals
 		}
 
 		/// <summary>
-		/// A copy of every entry that matches the pattern.
+		/// A copy of every entry that matches the pattern, oldest first.
 		/// </summary>
 		public ArrayList Match(string pattern)
 		{

@@ -218,25 +218,24 @@ namespace GroupLab.Networking
 		}
 
 		/// <summary>
-		/// The connection is gone: each live subscription hears its entries go, and is dropped;
-		/// then Disconnected.
+		/// The connection is gone: the entries go newest first, as if the server removed them, so
+		/// an entry goes before the older entries it names; then every subscription is dropped
+		/// and Disconnected raised.
 		/// </summary>
 		private void TearDown()
 		{
 			writable = false;
 			connection.Close();
 			connection = null;
-			ArrayList dropped = live;
-			live = new ArrayList();
 			foreach (Subscription s in asked.Values)
 				s.Dropped();
 			asked.Clear();
-			foreach (Subscription s in dropped)
-			{
-				foreach (Dictionary.Entry e in mirror.Match(s.Pattern))
-					s.OnNotified(new SubscriptionEventArgs(e.Path, null, e.Value, SubscriptionNotification.Removed));
+			ArrayList entries = mirror.Match("*");
+			for (int i = entries.Count - 1; i >= 0; i--)
+				Receive(new object[] {"set", ((Dictionary.Entry)entries[i]).Path, null});
+			foreach (Subscription s in live)
 				s.Dropped();
-			}
+			live = new ArrayList();
 			mirror.Clear();
 			DisconnectedEventArgs args = new DisconnectedEventArgs();
 			if (Disconnected != null)
