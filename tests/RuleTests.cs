@@ -86,7 +86,6 @@ namespace BarTests
 				Ui.WaitFor(() => stopped);
 				Ui.Pump(300);
 				Assert.Equal(1, Ui.Unanswered);
-				Ui.ClearAnswers();
 			});
 		}
 

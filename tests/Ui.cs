@@ -75,7 +75,7 @@ namespace BarTests
 					error = e;
 				}
 				RestartServer();
-				ClearAnswers();
+				answers.Clear();
 				foreach (MainModel model in running)
 					model.Stop();
 				WaitFor(() => running.Cast<MainModel>().All(m => m.Owner == null || stopped.Contains(m)));
@@ -189,13 +189,13 @@ namespace BarTests
 		/// <summary>
 		/// Signs in through the dialog as user@test.example, display name user, and waits for Started.
 		/// </summary>
-		public static MainModel SignIn(MainModel model, string user, int port)
+		public static MainModel SignIn(MainModel model, string user)
 		{
 			bool started = false;
 			model.Started += (s, e) => started = true;
 			model.Stopped += (s, e) => stopped.Add(model);
 			running.Add(model);
-			Answers("IntroForm", "OK", LoginFields(user, port));
+			Answers("IntroForm", "OK", LoginFields(user, Port));
 			Assert.Equal(DialogResult.OK, model.PromptForLogin());
 			model.Start();
 			WaitFor(() => started);
@@ -205,11 +205,6 @@ namespace BarTests
 		public static MainModel SignIn(string user)
 		{
 			return SignIn(NewModel(), user);
-		}
-
-		public static MainModel SignIn(MainModel model, string user)
-		{
-			return SignIn(model, user, Port);
 		}
 
 		public static string[] LoginFields(string user, int port)
@@ -233,11 +228,6 @@ namespace BarTests
 		public static int Unanswered
 		{
 			get { return answers.Count; }
-		}
-
-		public static void ClearAnswers()
-		{
-			answers.Clear();
 		}
 
 		static void Answer()

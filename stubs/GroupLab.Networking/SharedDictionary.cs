@@ -236,7 +236,6 @@ namespace GroupLab.Networking
 			foreach (Subscription s in live)
 				s.Dropped();
 			live = new ArrayList();
-			mirror.Clear();
 			DisconnectedEventArgs args = new DisconnectedEventArgs();
 			if (Disconnected != null)
 				Disconnected(this, args);

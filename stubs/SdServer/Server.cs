@@ -79,8 +79,8 @@ namespace SdServer
 		}
 
 		/// <summary>
-		/// A new client gets its id and every entry, oldest first; then its messages are applied one by one.
-		/// When it goes, the entries marked transient with its id go with it.
+		/// A new client gets its id and every entry, oldest first; then its messages are applied one
+		/// by one. When it goes, the entries marked transient with its id go with it.
 		/// </summary>
 		private void Serve(object o)
 		{
