@@ -136,7 +136,9 @@ namespace BarTests
 				PlaceGroup group = null;
 				Ui.WaitFor(() => (group = GroupOf(section, "Den")) != null && Ui.Count<ItemItem>(group) == 1);
 
+				Control first = group.GetTooltipView();
 				Control view = group.GetTooltipView();
+				Assert.True(first.IsDisposed);
 				ListBox members = Ui.Find<ListBox>(view);
 				Control itemPanel = members.Parent;
 				Assert.True(Ui.Find<Label>(itemPanel).Left >= Ui.Find<Button>(view).Parent.Right);
@@ -145,6 +147,7 @@ namespace BarTests
 				gusDen.Items.Cast<CbModel.Item>().Single().Delete();
 				Ui.WaitFor(() => Ui.Find<Label>(itemPanel) == null);
 				Assert.Same(members, Ui.Find<ListBox>(view));
+				Assert.Equal(Ui.Find<Button>(view).Parent.Right, view.Width);
 				Assert.NotNull(Ui.Find<Button>(view, b => b.Text == "Presence"));
 				gus.Owner.UnsubscribePlace(gusDen);
 				Ui.WaitFor(() => names() == "fay");
@@ -201,6 +204,9 @@ namespace BarTests
 				jayDeck.CreateItem("Presence");
 				ItemItem tile = null;
 				Ui.WaitFor(() => (tile = Ui.Find<ItemItem>(GroupOf(section, "Deck"))) != null && jayDeck.Items.Count == 1);
+				Control tip = tile.GetTooltipView();
+				tile.GetTooltipView();
+				Assert.Equal(2, tip.Controls.Count);
 
 				Ui.Raise(Ui.Find<Button>(tile, b => b.Text == "x"), "OnClick", EventArgs.Empty);
 				Ui.WaitFor(() => jayDeck.Items.Count == 0 && Ui.Count<ItemItem>(GroupOf(section, "Deck")) == 0);

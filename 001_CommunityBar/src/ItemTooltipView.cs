@@ -10,6 +10,7 @@ namespace CommunityBar
 	{
 		private System.Windows.Forms.Button separateBtn;
 		private CbModel.Item modelItem;
+		private Control view; // The view shown now, null before the first RefreshView
 		private System.ComponentModel.Container components = null;
 
 		public ItemTooltipView(CbModel.Item modelItem)
@@ -58,12 +59,15 @@ namespace CommunityBar
 		}
 
 		/// <summary>
-		/// SendToBack keeps the separate button drawn above the fill-docked view.
+		/// The view shown before goes; SendToBack keeps the separate button drawn above the
+		/// fill-docked view.
 		/// </summary>
 		public void RefreshView(Size size) 
 		{
 			this.Size = size;
-			Control view = modelItem.GetTransientFocus(size);
+			if (view != null)
+				view.Dispose();
+			view = modelItem.GetTransientFocus(size);
 			view.Dock = DockStyle.Fill;
 			this.Controls.Add(view);
 			view.SendToBack();

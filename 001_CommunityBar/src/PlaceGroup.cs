@@ -87,7 +87,10 @@ namespace CommunityBar
 
 		public override System.Windows.Forms.Control GetTooltipView()
 		{
-			// A new view is built on every hover, and each one subscribes to the place's events.
+			// A new view is built on every hover, and each one subscribes to the place's events;
+			// the one before is disposed, which drops its subscriptions.
+			if (toolView != null)
+				toolView.Dispose();
 			toolView = new PlaceTooltipView(this.mainModel, this.place);
 			changed = false;
 			return toolView;

@@ -45,7 +45,14 @@ namespace CommunityBar
 
 		protected override void Dispose( bool disposing )
 		{
-			if( disposing ) { if (components != null) components.Dispose(); }
+			if( disposing )
+			{
+				if (components != null) components.Dispose();
+				this.place.ItemAdded -= new ItemEventHandler(place_ItemAdded);
+				this.place.ItemRemoved -= new ItemEventHandler(place_ItemRemoved);
+				this.place.PersonSubscribed -= new PersonEventHandler(place_PersonSubscribed);
+				this.place.PersonUnsubscribed -= new PersonEventHandler(place_PersonUnsubscribed);
+			}
 			base.Dispose( disposing );
 		}
 
@@ -155,11 +162,13 @@ namespace CommunityBar
 
 		/// <summary>
 		/// Removal rebuilds the grid from place.Items rather than finding the removed control;
-		/// the member list and the menu share itemPanel, so they go back in first.
+		/// the view takes its starting size again, and the member list and the menu share
+		/// itemPanel, so they go back in first.
 		/// </summary>
 		private void place_ItemRemoved(object sender, ItemEventArgs e)
 		{
 			items.Clear();
+			this.Size = new Size(menuPanel.Width + memberListBox.Width, menuPanel.Height + titleLbl.Height);
 			itemPanel.Controls.Clear();
 			itemPanel.Controls.Add(memberListBox);
 			itemPanel.Controls.Add(menuPanel);
