@@ -296,6 +296,10 @@ namespace BarTests
 				Assert.Equal("rex\nOnline", tile.Text);
 				rex.Stop();
 				Ui.WaitFor(() => tile.Text == "rex\nOffLine");
+				bool renamed = false;
+				seen.NameChanged += (s, e) => renamed = true;
+				Ui.SignIn("rex", "Rex");
+				Ui.WaitFor(() => renamed && seen.DisplayName == "Rex");
 			});
 		}
 	}

@@ -187,29 +187,29 @@ namespace BarTests
 		}
 
 		/// <summary>
-		/// Signs in through the dialog as user@test.example, display name user, and waits for Started.
+		/// Signs in through the dialog as user@test.example, display name name (user where none is given), and waits for Started.
 		/// </summary>
-		public static MainModel SignIn(MainModel model, string user)
+		public static MainModel SignIn(MainModel model, string user, string name = null)
 		{
 			bool started = false;
 			model.Started += (s, e) => started = true;
 			model.Stopped += (s, e) => stopped.Add(model);
 			running.Add(model);
-			Answers("IntroForm", "OK", LoginFields(user, Port));
+			Answers("IntroForm", "OK", LoginFields(user, Port, name));
 			Assert.Equal(DialogResult.OK, model.PromptForLogin());
 			model.Start();
 			WaitFor(() => started);
 			return model;
 		}
 
-		public static MainModel SignIn(string user)
+		public static MainModel SignIn(string user, string name = null)
 		{
-			return SignIn(NewModel(), user);
+			return SignIn(NewModel(), user, name);
 		}
 
-		public static string[] LoginFields(string user, int port)
+		public static string[] LoginFields(string user, int port, string name = null)
 		{
-			return new string[] {"emailText", user + "@test.example", "nameText", user, "locationText", "localhost", "serverNameText", port.ToString()};
+			return new string[] {"emailText", user + "@test.example", "nameText", name ?? user, "locationText", "localhost", "serverNameText", port.ToString()};
 		}
 
 		public static string Key(string user)

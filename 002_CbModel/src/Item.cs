@@ -82,9 +82,8 @@ namespace CbModel {
 		}
 
 		public override bool Equals(object obj) {
-			// Equality rests on hash codes only, so any object with the same hash, even of another
-			// type, counts as equal, and it is case-sensitive unlike ==.
-			return !object.ReferenceEquals(obj, null) && GetHashCode() == obj.GetHashCode();
+			// Case-sensitive like GetHashCode, unlike ==.
+			return obj is Item && Key == ((Item)obj).Key;
 		}
 		
 		public override int GetHashCode() {

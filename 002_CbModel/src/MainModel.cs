@@ -205,8 +205,8 @@ namespace CbModel {
 		private void placesChanged_Notified(object sender, SubscriptionEventArgs e) {
 			if(e.Reason == SubscriptionNotification.PathAdded) {
 				Place p = new Place(sd, this, e.Path, (string)e.Value);
-				// Hashtable.Add throws if the same place path is added twice.
-				places.Add(e.Path, p);
+				// A place told of again takes the place of the one held.
+				places[e.Path] = p;
 				PlaceEventArgs ee = new PlaceEventArgs(p);
 				OnPlaceAdded(ee);
 			} else if(e.Reason == SubscriptionNotification.PathRemoved) {
@@ -233,7 +233,10 @@ namespace CbModel {
 
 		private void sd_Opened(object sender, System.EventArgs e) {
 			// The owner is created only after the connection opens, because its constructor writes
-			// its display name into the dictionary.
+			// its display name into the dictionary. The owner of the connection before is turned
+			// off first.
+			if (owner != null)
+				owner.DeActivate();
 			owner = new Owner(sd, this, loginForm.Email, loginForm.DisplayName);
 			owner.Activated +=
 				new PersonEventHandler(owner_Activated);
@@ -246,6 +249,12 @@ namespace CbModel {
 		private void owner_Activated(object sender, PersonEventArgs e) {
 			// Started fires before the place and people subscriptions exist.
 			OnStarted(EventArgs.Empty);
+
+			// Those of the connection before are turned off first.
+			if (placesChanged != null) {
+				placesChanged.Enabled = false;
+				peopleChanged.Enabled = false;
+			}
 
 			// Get updates on changes to the list of places
 			placesChanged = new Subscription();
@@ -278,8 +287,8 @@ namespace CbModel {
 		}
 
 		private void p_Activated(object sender, PersonEventArgs e) {
-			// Throws if a person activates twice under the same key.
-			people.Add(e.Person.Key, e.Person);
+			// A person activated again takes the place of the one held.
+			people[e.Person.Key] = e.Person;
 			OnPersonAdded(e);
 		}
 

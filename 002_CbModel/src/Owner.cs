@@ -47,9 +47,8 @@ namespace CbModel
 
 		public override bool Equals(Object obj)
 		{
-			// Equality rests only on the key's hash, so two objects with the same Key compare
-			// equal.
-			return GetHashCode() == obj.GetHashCode();
+			// Equal to any person with the same Key.
+			return obj is Person && Key == ((Person)obj).Key;
 		}
 	
 		public override int GetHashCode()
@@ -90,6 +89,8 @@ namespace CbModel
 			base.DeActivate();
 			subscriptionChangeActive = false;
 			subscriptionChange.Enabled = false;
+			contactListChangeActive = false;
+			contactListChange.Enabled = false;
 		}
 		
 		public void SubscribePlace(Place place)

@@ -71,7 +71,7 @@ namespace CbModel {
 		}
 		
 		public override bool Equals(object obj) {
-			return !(Object.ReferenceEquals(null, obj)) && (GetHashCode() == obj.GetHashCode());
+			return obj is Person && Key == ((Person)obj).Key;
 		}
 		
 		public override int GetHashCode() {
@@ -100,6 +100,8 @@ namespace CbModel {
 			nameChange.BeginInit ();
 			nameChange.SubscriptionChanged +=
 				new SubscriptionChangedEventHandler (nameChange_SubscriptionChanged);
+			nameChange.Notified +=
+				new SubscriptionEventHandler (nameChange_Notified);
 			nameChange.Pattern = key;
 			nameChange.Enabled = true;
 			nameChange.Dictionary = sd;
@@ -119,9 +121,17 @@ namespace CbModel {
 
 		}
 		public virtual void DeActivate() {
-			// Only the name subscription is turned off; status and contact subscriptions stay on.
+			// Every subscription is turned off; presence exists only once a contact list holds the
+			// owner.
 			nameChangeActive = false;
 			nameChange.Enabled = false;
+			statusChangeActive = false;
+			statusChange.Enabled = false;
+			ownerContactActive = false;
+			ownerContact.Enabled = false;
+			presenceActive = false;
+			if (presence != null)
+				presence.Enabled = false;
 		}
 		/// <summary>
 		/// Active ignores ownerContactActive, so DisplayName works before Activated is raised.
@@ -158,8 +168,9 @@ namespace CbModel {
 		}
 
 		/// <summary>
-		/// CheckActive runs after each of the name and status flips; ownerContactActive is set
-		/// before both, so Activated is raised once, on the later flip.
+		/// CheckActive runs after each of the name, status and owner contact flips; ownerContact
+		/// is asked first, so for the owner's own person too Activated is raised once, on the
+		/// last flip.
 		/// </summary>
 		public event PersonEventHandler Activated; // Should only be called once
 		protected virtual void OnActivated(PersonEventArgs e) {
@@ -233,6 +244,7 @@ namespace CbModel {
 					// This person already has a contact list, so use that.
 					InitPresence((string)sd[key + mainModel.Owner.Key]);
 				}
+				CheckActive();
 			}
 		}
 		

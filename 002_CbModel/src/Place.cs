@@ -81,8 +81,8 @@ namespace CbModel
 
 		public void DeActivate()
 		{
-			// Subscriptions exist only after Activate; an inactive place skips this.
-			if (Active)
+			// Subscriptions exist only after Activate; a place never activated skips this.
+			if (nameChange != null)
 			{
 				nameChangeActive = false;
 				itemChangeActive = false;
@@ -213,7 +213,7 @@ namespace CbModel
 
 		public override bool Equals(Object obj)
 		{
-			return GetHashCode() == obj.GetHashCode();
+			return obj is Place && Key == ((Place)obj).Key;
 		}
 	
 		public override int GetHashCode()
@@ -356,7 +356,8 @@ namespace CbModel
 		}
 
 		/// <summary>
-		/// Keys compare case-insensitively here, unlike Equals, which uses the case-sensitive hash.
+		/// Keys compare case-insensitively here, unlike Equals, which compares them case-sensitively
+		/// as the hash does.
 		/// </summary>
 		public static bool operator!=(Place a, Place b)
 		{

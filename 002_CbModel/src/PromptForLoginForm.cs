@@ -80,6 +80,7 @@ namespace CbModel
 				{
 					components.Dispose();
 				}
+				rkey.Close();
 			}
 			base.Dispose( disposing );
 		}
