@@ -250,7 +250,7 @@ namespace CbModel {
 			// Started fires before the place and people subscriptions exist.
 			OnStarted(EventArgs.Empty);
 
-			// Those of the connection before are turned off first.
+			// The place and people subscriptions of the connection before are turned off first.
 			if (placesChanged != null) {
 				placesChanged.Enabled = false;
 				peopleChanged.Enabled = false;
