@@ -187,7 +187,8 @@ namespace BarTests
 		}
 
 		/// <summary>
-		/// Signs in through the dialog as user@test.example, display name name (user where none is given), and waits for Started.
+		/// Signs in through the dialog as user@test.example, display name name (else user), and
+		/// waits for Started.
 		/// </summary>
 		public static MainModel SignIn(MainModel model, string user, string name = null)
 		{

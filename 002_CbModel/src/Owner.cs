@@ -47,8 +47,8 @@ namespace CbModel
 
 		public override bool Equals(Object obj)
 		{
-			// Equal to any person with the same Key.
-			return obj is Person && Key == ((Person)obj).Key;
+			// Equal to any person with the same Key, as Person.Equals has it.
+			return base.Equals(obj);
 		}
 	
 		public override int GetHashCode()
