@@ -144,8 +144,10 @@ namespace BarTests
 				Assert.True(Ui.Find<Label>(itemPanel).Left >= Ui.Find<Button>(view).Parent.Right);
 				Func<string> names = () => string.Join(",", members.Items.Cast<Person>().Select(p => p.DisplayName).OrderBy(n => n));
 				Assert.Equal("fay,gus", names());
+				Label shown = Ui.Find<Label>(itemPanel);
 				gusDen.Items.Cast<CbModel.Item>().Single().Delete();
 				Ui.WaitFor(() => Ui.Find<Label>(itemPanel) == null);
+				Assert.True(shown.IsDisposed);
 				Assert.Same(members, Ui.Find<ListBox>(view));
 				Assert.Equal(Ui.Find<Button>(view).Parent.Right, view.Width);
 				Assert.NotNull(Ui.Find<Button>(view, b => b.Text == "Presence"));

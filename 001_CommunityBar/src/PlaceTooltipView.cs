@@ -162,13 +162,16 @@ namespace CommunityBar
 
 		/// <summary>
 		/// Removal rebuilds the grid from place.Items rather than finding the removed control;
-		/// the view takes its starting size again, and the member list and the menu share
-		/// itemPanel, so they go back in first.
+		/// the item views shown before are disposed, the view takes its starting size again, and
+		/// the member list and the menu share itemPanel, so they go back in first.
 		/// </summary>
 		private void place_ItemRemoved(object sender, ItemEventArgs e)
 		{
 			items.Clear();
 			this.Size = new Size(menuPanel.Width + memberListBox.Width, menuPanel.Height + titleLbl.Height);
+			foreach (Control control in new ArrayList(itemPanel.Controls))
+				if (control != memberListBox && control != menuPanel)
+					control.Dispose();
 			itemPanel.Controls.Clear();
 			itemPanel.Controls.Add(memberListBox);
 			itemPanel.Controls.Add(menuPanel);
