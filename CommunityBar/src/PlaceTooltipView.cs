@@ -180,28 +180,28 @@ namespace CommunityBar
 
 		private void AddItem(Item item)
 		{
-			Control control = item.GetTransientFocus(new Size(150,150));
-			// With n = items.Count + 1, xIndex is the row and yIndex is the column. For example,
+			Control control = item.GetTransientFocus(new Size(ITEM_SIDE,ITEM_SIDE));
+			// With n = items.Count + 1, row and column place n in the grid. For example,
 			// count 4 gives n 5, row 1 and column 1, so the control goes at (150,150). Count 7
 			// gives n 8, row 2 and column 0, which adds 150 to the height and places it at
 			// (0,300).
-			int xIndex = (items.Count + 1) / GRID_WIDTH;
-			int yIndex = items.Count + 1 - (xIndex * GRID_WIDTH);
-			int x = yIndex * 150;
+			int row = (items.Count + 1) / GRID_WIDTH;
+			int column = items.Count + 1 - (row * GRID_WIDTH);
+			int x = column * ITEM_SIDE;
 
 			// Each of the first three items widens the view by 150.
 			if (items.Count + 1 < GRID_WIDTH)
 			{
-				this.Width += 150;
+				this.Width += ITEM_SIDE;
 				control.Anchor = AnchorStyles.Top | AnchorStyles.Left;
 			}
 			else
 			{
-				if (yIndex == 0)
-					this.Height += 150;
+				if (column == 0)
+					this.Height += ITEM_SIDE;
 			}
 
-			int y = xIndex * 150;
+			int y = row * ITEM_SIDE;
 
 			control.Location = new Point(x,y);
 			itemPanel.Controls.Add(control);
@@ -210,10 +210,8 @@ namespace CommunityBar
 
 		private void leaveGroupBtn_Click(object sender, EventArgs e)
 		{
-			DialogResult dr;
 			// Only Yes unsubscribes.
-			dr = MessageBox.Show("Really leave the Place called \"" + place.Name + "\"", "Leave Place", MessageBoxButtons.YesNo);
-			if (dr == DialogResult.Yes)
+			if (MessageBox.Show("Really leave the Place called \"" + place.Name + "\"", "Leave Place", MessageBoxButtons.YesNo) == DialogResult.Yes)
 				mainModel.Owner.UnsubscribePlace(place);
 		}
 
