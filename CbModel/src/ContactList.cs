@@ -114,8 +114,7 @@ namespace CbModel {
 		private void contactSub_Notified(object sender, SubscriptionEventArgs e) {
 			// The entry is at owner key plus person key (AddContact), so the person key is the rest
 			// of the path after the owner's key.
-			int left = owner.Key.Length;
-			string personKey = e.Path.Substring(left);
+			string personKey = e.Path.Substring(owner.Key.Length);
 			Person person = mainModel.GetPerson(personKey);
 			PersonEventArgs args = new PersonEventArgs(person);
 			if (e.Reason == SubscriptionNotification.PathAdded) {

@@ -27,10 +27,7 @@ namespace CbModel {
 			this.mainModel = mainModel;
 			this.key = key;
 
-			object o = this.sd[Key];
-			Map m = (Map) o;
-			object ownerMap = m["owner"];
-			string ownerKey = (string) ownerMap;
+			string ownerKey = (string)((Map)this.sd[Key])["owner"];
 
 			// Ordinal comparison here, while == below ignores case.
 			if(this.mainModel.Owner.Key == ownerKey)

@@ -57,8 +57,7 @@ namespace CbModel {
 		}
 
 		public IItem CreateNewItem(string key, string type) {
-			IItem item = this.MakeItem(key, type, true);
-			return item;
+			return this.MakeItem(key, type, true);
 		}
 
 		public IItem MakeItem(string key, string type, bool master) {

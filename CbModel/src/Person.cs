@@ -28,8 +28,6 @@ namespace CbModel {
 			sd[key] = displayName;
 			this.sd = sd;
 			this.mainModel = mainModel;
-			// Reassigns the key to itself and has no effect.
-			this.key = key;
 			InitPerson();
 		}
 
