@@ -162,8 +162,8 @@ namespace CommunityBar
 
 		/// <summary>
 		/// Removal rebuilds the grid from place.Items rather than finding the removed control;
-		/// the item views shown before are disposed, the view takes its starting size again, and
-		/// the member list and the menu share itemPanel, so they go back in first.
+		/// the view takes its starting size again, and the item views shown before are disposed,
+		/// which takes them out of itemPanel, where the member list and the menu stay.
 		/// </summary>
 		private void place_ItemRemoved(object sender, ItemEventArgs e)
 		{
@@ -172,9 +172,6 @@ namespace CommunityBar
 			foreach (Control control in new ArrayList(itemPanel.Controls))
 				if (control != memberListBox && control != menuPanel)
 					control.Dispose();
-			itemPanel.Controls.Clear();
-			itemPanel.Controls.Add(memberListBox);
-			itemPanel.Controls.Add(menuPanel);
 			InitialiseItems();
 		}
 
