@@ -109,6 +109,11 @@ namespace BarTests
 				Assert.True(tip.IsDisposed);
 				Assert.False(places.GetTooltipView().IsDisposed);
 				Assert.Contains(Application.OpenForms.Cast<Form>(), f => f.Contains(contacts.GetTooltipView()));
+
+				Application.OpenForms.Cast<Form>().Single(f => f.Contains(contacts.GetTooltipView())).Close();
+				Assert.False(contacts.GetTooltipView().IsDisposed);
+				Ui.Raise(Ui.Find<Label>(contacts, l => l.Text == "Contacts"), "OnMouseHover", EventArgs.Empty);
+				Assert.Contains(Application.OpenForms.Cast<Form>(), f => f.Contains(contacts.GetTooltipView()));
 				bar.Close();
 			});
 		}

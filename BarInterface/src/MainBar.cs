@@ -96,6 +96,7 @@ namespace BarInterface
 			view.Location = new Point(0, 0);
 			bar.tooltip.Controls.Add(view);
 			bar.tooltip.Deactivate += new EventHandler(bar.tooltip_Deactivate);
+			bar.tooltip.FormClosing += new FormClosingEventHandler(bar.tooltip_FormClosing);
 			bar.tooltip.Show(bar);
 			bar.tooltip.Activate();
 		}
@@ -116,6 +117,14 @@ namespace BarInterface
 		private void tooltip_Deactivate(object sender, EventArgs e)
 		{
 			CloseTooltip();
+		}
+
+		/// <summary>
+		/// The window's own close box takes the view out too, as CloseTooltip does.
+		/// </summary>
+		private void tooltip_FormClosing(object sender, FormClosingEventArgs e)
+		{
+			((Form)sender).Controls.Clear();
 		}
 	}
 }
