@@ -101,16 +101,12 @@ namespace BarInterface
 			bar.tooltip.Activate();
 		}
 
-		/// <summary>
-		/// The view is taken out first: closing the window must not dispose it.
-		/// </summary>
 		private void CloseTooltip()
 		{
 			if (tooltip == null)
 				return;
 			Form closing = tooltip;
 			tooltip = null;
-			closing.Controls.Clear();
 			closing.Close();
 		}
 
@@ -120,7 +116,8 @@ namespace BarInterface
 		}
 
 		/// <summary>
-		/// The window's own close box takes the view out too, as CloseTooltip does.
+		/// The view is taken out first, whether CloseTooltip or the window's own close box closes
+		/// it: closing the window must not dispose it.
 		/// </summary>
 		private void tooltip_FormClosing(object sender, FormClosingEventArgs e)
 		{
