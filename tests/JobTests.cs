@@ -270,6 +270,14 @@ namespace BarTests
 				Assert.Equal("pam\nOnline", Ui.Find<Label>(Ui.Find<ContactItem>(group)).Text);
 				Assert.Equal(Ui.Key("pam") + "/default_presence", contact.GetPresenceForOwner().Key);
 
+				// A list that already holds pam when oli signs in again shows her too.
+				MainModel oliAgain = Ui.NewModel();
+				ContactsSection again = new ContactsSection(oliAgain);
+				Ui.SignIn(oliAgain, "oli");
+				Ui.WaitFor(() => Ui.Find<ContactItem>(again) != null);
+				Assert.Equal("Mates", Ui.Find<ContactListGroup>(again).Title);
+				Assert.Equal("pam\nOnline", Ui.Find<Label>(Ui.Find<ContactItem>(again)).Text);
+
 				ContactList work = null;
 				pam.Owner.ContactListAdded += (s, e) => work = e.ContactList;
 				pam.Owner.CreateContactList("Work");

@@ -89,6 +89,8 @@ namespace CbModel {
 			contactSub.Pattern = owner.Key + "/users/?|value is " + key;
 			contactSub.Dictionary = sd;
 			contactSub.EndInit ();
+			// Contacts reported before the model knows the person are shown once it does.
+			mainModel.PersonAdded += new PersonEventHandler(mainModel_PersonAdded);
 		}
 
 		public void AddContact(Person person) {
@@ -120,10 +122,18 @@ namespace CbModel {
 			if (e.Reason == SubscriptionNotification.PathAdded) {
 				// Hashtable.Add throws if the same person key is reported added twice.
 				contacts.Add(personKey, person);
-				OnContactAdded(args);
+				if (person != null)
+					OnContactAdded(args);
 			} else if (e.Reason == SubscriptionNotification.PathRemoved) {
 				contacts.Remove(personKey);
 				OnContactRemoved(args);
+			}
+		}
+
+		private void mainModel_PersonAdded(object sender, PersonEventArgs e) {
+			if (contacts.Contains(e.Person.Key) && contacts[e.Person.Key] == null) {
+				contacts[e.Person.Key] = e.Person;
+				OnContactAdded(e);
 			}
 		}
 
